@@ -847,10 +847,9 @@ public class GameScene : MonoBehaviour
         for (int i = 0; i < lst.Count; i ++) {
             tempTime += Common.TIME_FILL_VAL;
             StartCoroutine(EraseVal(tempTime, lst[i].i, lst[i].j));
-
-            // Touch is re-enabled after the last staggered erase.
-            if (i == lst.Count - 1) StartCoroutine(Reset(tempTime));
         }
+        // Touch is re-enabled after the last staggered erase, or at once when every cell is shared.
+        StartCoroutine(Reset(tempTime));
     }
 
     IEnumerator EraseVal(float waitTime, int i, int j) {
