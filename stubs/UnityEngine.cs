@@ -137,8 +137,6 @@ namespace UnityEngine
         public Vector2 localScale = new Vector2(1, 1);
         internal List<Transform> children = new List<Transform>();
 
-        public int childCount => children.Count;
-
         public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform parent)
@@ -264,7 +262,7 @@ namespace UnityEngine
         internal static string sceneToLoad;
 
         // Active objects, roots first, then their active children.
-        public static IEnumerable<GameObject> Active() => roots.Where(go => go.activeSelf).ToArray()
+        internal static IEnumerable<GameObject> Active() => roots.Where(go => go.activeSelf).ToArray()
             .SelectMany(go => go.GetComponentsInChildren<Transform>()).Select(t => t.gameObject);
 
         public static IEnumerable<GameObject> Roots() => roots.Where(go => go.activeSelf).ToArray();
