@@ -227,7 +227,7 @@ namespace UnityEngine
         public static Object Load(string path)
         {
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
-            return File.Exists(file) ? new TextAsset { name = path, text = File.ReadAllText(file) } : null;
+            return File.Exists(file) ? new TextAsset { text = File.ReadAllText(file) } : null;
         }
     }
 
