@@ -257,13 +257,12 @@ namespace UnityEngine
         internal static List<GameObject> roots = new List<GameObject>();
         static List<(MonoBehaviour owner, IEnumerator routine, float at)> routines = new List<(MonoBehaviour, IEnumerator, float)>();
         internal static List<Action> tweens = new List<Action>();
-        internal static float time;
+        static float time;
         static GameObject hover;
         internal static string sceneToLoad;
 
         // Active objects, roots first, then their active children.
-        internal static IEnumerable<GameObject> Active() => roots.Where(go => go.activeSelf).ToArray()
-            .SelectMany(go => go.GetComponentsInChildren<Transform>()).Select(t => t.gameObject);
+        internal static IEnumerable<GameObject> Active() => Roots().SelectMany(go => go.GetComponentsInChildren<Transform>()).Select(t => t.gameObject);
 
         public static IEnumerable<GameObject> Roots() => roots.Where(go => go.activeSelf).ToArray();
 
