@@ -687,10 +687,10 @@ public class GameScene : MonoBehaviour
         Debug.Log("Index : " + index);
         Debug.Log(currNum);
 
-        // There are three cases. An empty slot with a number selected is filled. A filled slot
-        // with no number selected is erased. Any other case just resets touch.
+        // There are three cases. An empty slot with a number of its length selected is filled. A
+        // filled slot with no number selected is erased. Any other case just resets touch.
         if (myDataLst[index].fillStr.Equals(string.Empty)) {
-            if (currNum.Equals(string.Empty) == false) {
+            if ((currNum.Equals(string.Empty) == false) && (currNum.Length == currIndexLst.Count)) {
                 List<INDEX> crossCellLst = GetCrossCellLst(currIndexLst, index);
                 Debug.Log("Cross cell lst : " + crossCellLst.Count);
 

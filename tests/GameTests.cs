@@ -102,6 +102,11 @@ public class GameTests
         Assert.Equal("", Val("1_2_7"));
         Assert.Equal("2", Val("0_2_2"));
 
+        // A slot of another length than the number: nothing is placed.
+        Do("drag 1_2_7 1_3_3");
+        Assert.Equal("", Val("1_2_7"));
+        Assert.Equal(Common.focusColor, Color("5869"));
+
         // A drag over no slot places nothing, and touch comes back.
         Do("drag 2_1_5 2_2_8 1_2_7");
         Assert.Equal("", Val("2_1_5"));
