@@ -449,12 +449,12 @@ public class GameScene : MonoBehaviour
         yTop += squareWidth / 2f;
 
         for (int i = 0; i < _numRow; i ++) {
-            float y = xStart - squareWidth / 2f;
+            float x = xStart - squareWidth / 2f;
             yTop -= squareWidth;
 
             for (int j = 0; j < _numCol; j ++) {
-                y += squareWidth;
-                GridPosArr[i, j] = Camera.main.ScreenToWorldPoint(new Vector2(y, yTop));
+                x += squareWidth;
+                GridPosArr[i, j] = Camera.main.ScreenToWorldPoint(new Vector2(x, yTop));
             }
         }
 
@@ -989,13 +989,13 @@ public class GameScene : MonoBehaviour
         List<List<Vector2>> posLst = new List<List<Vector2>>();
 
         int row = num / numCol;
-        int numFirstRow = num % numCol;
+        int numLastRow = num % numCol;
         float w = Screen.width / (numCol + 0.5f);
         float space = (Screen.width - numCol * w) / (numCol + 0.5f);
 
         float space2 = 1;
         // The short last row gets its own spacing so its numbers spread evenly across the width.
-        if (numFirstRow > 0) space2 = (Screen.width - numFirstRow * w) / (numFirstRow + 1);
+        if (numLastRow > 0) space2 = (Screen.width - numLastRow * w) / (numLastRow + 1);
 
         float numPrefabHeight = numPrefab.GetComponent<SpriteRenderer>().sprite.rect.height;
         float ratio = w / numPrefab.GetComponent<SpriteRenderer>().sprite.rect.width;
@@ -1018,11 +1018,11 @@ public class GameScene : MonoBehaviour
             yy -= h;
         }
 
-        if (numFirstRow > 0) {
+        if (numLastRow > 0) {
             List<Vector2> tempLst = new List<Vector2>();
             
             float xx = -1.0f * w / 2f;
-            for (int j = 0; j < numFirstRow; j ++) {
+            for (int j = 0; j < numLastRow; j ++) {
                 xx += w + space2;
 
                 Vector2 pos = Camera.main.ScreenToWorldPoint(new Vector2(xx, yy));
