@@ -387,9 +387,6 @@ public class GameScene : MonoBehaviour
         // grid on a 1080-wide screen gets 0.96 * 1080 / 7 ≈ 148 px cells.
         if (iCol < 7) iCol = 7;
 
-        float TOP = Common.TOP;
-        float BOT = Common.BOT;
-
         float myWidth = 0.96f * Screen.width;
         float myHeight = _yTop - Common.BOT * Screen.height;
         float designDW = myWidth / iCol;
@@ -400,10 +397,8 @@ public class GameScene : MonoBehaviour
         }
         _dw = designDW;
 
-        // The grid is centred horizontally. yStart is computed but the rows are placed downward
-        // from _yTop.
+        // The grid is centred horizontally, and the rows are placed downward from _yTop.
         float xStart = (Screen.width - maxCol * designDW) / 2f;
-        float yStart = (myHeight - maxRow * designDW) / 2f;
         float yTop = _yTop - designDW;
 
         for (int i = 0; i < maxRow; i ++) {
@@ -645,13 +640,12 @@ public class GameScene : MonoBehaviour
 
         int length = currIndexLst.Count;
         for (int i = 0; i < myDataLst.Count; i ++) {
-            int myIndex = i;
-            if (myDataLst[myIndex].myLst.Count == length) {
+            if (myDataLst[i].myLst.Count == length) {
                 // IsSameLst may reverse currIndexLst in place when the drag ran backwards.
-                if (IsSameLst(currIndexLst, myDataLst[myIndex].myLst)) {
+                if (IsSameLst(currIndexLst, myDataLst[i].myLst)) {
                     Debug.Log("Yes - same list");
                     isCorrect = true;
-                    index = myIndex;
+                    index = i;
 
                     DataAct(index);
                     break;
@@ -680,7 +674,7 @@ public class GameScene : MonoBehaviour
     }
 
     string GetCellValStr(int i, int j) {
-        return instArr[i, j].transform.GetChild(0).GetComponentInChildren<TextMeshPro>().text.ToString();
+        return instArr[i, j].transform.GetChild(0).GetComponentInChildren<TextMeshPro>().text;
     }
     
     void DataAct(int index) {
@@ -920,8 +914,6 @@ public class GameScene : MonoBehaviour
 
     IEnumerator SetCellVal(float waitTime, int i, int j, string valStr) {
         yield return new WaitForSeconds(waitTime);
-
-        float sc = gDW / cellPrefab.GetComponent<SpriteRenderer>().sprite.rect.width;
 
         SetVal(i, j, valStr);
     }
